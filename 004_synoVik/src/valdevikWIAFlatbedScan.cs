@@ -33,6 +33,41 @@ namespace synoVik
         }
 
         /// <summary>
+        /// Scannt vom Flachbett des Scanners mit diesem Namen und liefert das Bild im WIA-Format imageFormat
+        /// </summary>
+        public byte[] ScanToSharePoint(string scannerName, int resolution, string imageFormat, string colorFormat)
+        {
+            WIA.DeviceManager deviceMgr = new WIA.DeviceManagerClass();
+            WIA.Device device = null;
+
+            foreach (WIA.DeviceInfo info in deviceMgr.DeviceInfos)
+            {
+                foreach (WIA.Property prop in info.Properties)
+                {
+                    if (prop.Name == "Name" && prop.Value.ToString() == scannerName)
+                        device = info.Connect();
+                }
+            }
+            if (device == null)
+                throw new System.ArgumentException("Scanner " + scannerName + " could not be found.");
+
+            WIA.Item item = device.Items[1];
+            SetProp(item.Properties, WIA_PROPERTIES.WIA_IPS_CUR_INTENT, GetColorMode(colorFormat));
+            SetProp(item.Properties, WIA_PROPERTIES.WIA_IPS_XRES, resolution);
+            SetProp(item.Properties, WIA_PROPERTIES.WIA_IPS_YRES, resolution);
+
+            WIA.ImageFile image = (WIA.ImageFile)item.Transfer(imageFormat);
+            return (byte[])image.FileData.get_BinaryData();
+        }
+
+        void SetProp(WIA.Properties properties, int propId, object value)
+        {
+            WIA.Property prop = FindProp(properties, propId);
+            if (prop != null)
+                prop.Value = value;
+        }
+
+        /// <summary>
         /// Returns the first property whose ID matches, or null when none matches, so callers must
         /// check.
         /// </summary>
@@ -49,6 +84,14 @@ namespace synoVik
             return null;
         }
     }
+    // IDs of the item properties a scan sets
+    class WIA_PROPERTIES
+    {
+        public const int WIA_IPS_CUR_INTENT = 6146;
+        public const int WIA_IPS_XRES = 6147;
+        public const int WIA_IPS_YRES = 6148;
+    }
+
     // Valid values of a WIA_DPS_DOCUMENT_HANDLING_SELECT
     class WIA_DPS_DOCUMENT_HANDLING_SELECT
     {

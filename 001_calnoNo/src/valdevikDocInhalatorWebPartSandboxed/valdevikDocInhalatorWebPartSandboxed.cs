@@ -6,7 +6,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebControls;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
