@@ -7,14 +7,10 @@
     protected override void OnInit(EventArgs e)
     {
         base.OnInit(e);
-        form1.SetRenderMethodDelegate((writer, form) =>
+        Zone.SetRenderMethodDelegate((writer, zone) =>
         {
-            foreach (Control control in form.Controls)
-                if (control != ScanPart)
-                    control.RenderControl(writer);
-                else
-                    foreach (Control child in ((Control)ScanPart).Controls.Cast<Control>().Union(ScanPart.Controls.Cast<Control>()))
-                        child.RenderControl(writer);
+            foreach (Control child in ((Control)ScanPart).Controls.Cast<Control>().Union(ScanPart.Controls.Cast<Control>()))
+                child.RenderControl(writer);
         });
     }
 </script>
@@ -24,7 +20,7 @@
 <body>
     <form id="form1" runat="server">
         <asp:ScriptManager ID="ScriptManager1" runat="server" />
-        <scan:valdevikDocInhalatorWebPartSandboxed ID="ScanPart" runat="server" />
+        <asp:PlaceHolder ID="Zone" runat="server"><scan:valdevikDocInhalatorWebPartSandboxed ID="ScanPart" runat="server" /></asp:PlaceHolder>
     </form>
 </body>
 </html>
