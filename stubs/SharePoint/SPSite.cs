@@ -24,7 +24,16 @@ namespace Microsoft.SharePoint
     {
         internal static string ConfiguredUrl { get { return (Environment.GetEnvironmentVariable("SP_SITE_URL") ?? "http://localhost").TrimEnd('/'); } }
 
-        internal static string Folder { get { return Path.GetFullPath(Environment.GetEnvironmentVariable("SP_SITE_FOLDER") ?? "site"); } }
+        /// <summary>The site folder; like every SharePoint site, it has its Solution Gallery.</summary>
+        internal static string Folder
+        {
+            get
+            {
+                string folder = Path.GetFullPath(Environment.GetEnvironmentVariable("SP_SITE_FOLDER") ?? "site");
+                Directory.CreateDirectory(Path.Combine(folder, "Solution Gallery"));
+                return folder;
+            }
+        }
 
         private static readonly Dictionary<string, SPUserSolutionCollection> solutions = new Dictionary<string, SPUserSolutionCollection>();
         private static readonly Dictionary<string, SPFeatureCollection> features = new Dictionary<string, SPFeatureCollection>();
@@ -43,11 +52,7 @@ namespace Microsoft.SharePoint
 
         public IEnumerable<SPFeatureDefinition> FeatureDefinitions { get { return Solutions.SelectMany(s => s.Definitions); } }
 
-        public SPList GetCatalog(SPListTemplateType typeCatalog)
-        {
-            Directory.CreateDirectory(Path.Combine(Folder, "Solution Gallery"));
-            return RootWeb.Lists["Solution Gallery"];
-        }
+        public SPList GetCatalog(SPListTemplateType typeCatalog) { return RootWeb.Lists["Solution Gallery"]; }
 
         private T Shared<T>(Dictionary<string, T> perSite, Func<T> create)
         {
@@ -96,7 +101,6 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPList> GetEnumerator()
         {
-            Directory.CreateDirectory(SPSite.Folder);
             return Directory.GetDirectories(SPSite.Folder).OrderBy(d => d, StringComparer.Ordinal)
                 .Select(d => (SPList)new SPDocumentLibrary(web, Path.GetFileName(d))).GetEnumerator();
         }

@@ -1,5 +1,4 @@
 using System;
-using valdevikWMICommands;
 namespace TelroDor.ToolClasses
 {
     /// <summary>
