@@ -71,9 +71,7 @@ namespace Scanning.Tests
 
         public string Attribute(string id, string name)
         {
-            Match tag = Regex.Match(Html, "<[^>]*id=\"ScanPart_" + id + "\"[^>]*>");
-            Match m = Regex.Match(tag.Value, " " + name + "=\"([^\"]*)\"");
-            return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
+            return Value(Regex.Match(Html, "<[^>]*id=\"ScanPart_" + id + "\"[^>]*>").Value, name);
         }
 
         public List<string> Options(string id)
