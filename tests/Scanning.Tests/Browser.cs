@@ -60,8 +60,6 @@ namespace Scanning.Tests
 
         public static void Feature(bool activate) { host.Feature(activate); }
 
-        public string Field(string id) { return fields["ScanPart$" + id]; }
-
         /// <summary>The text of the element with this id.</summary>
         public string Text(string id)
         {
