@@ -130,7 +130,7 @@ namespace Microsoft.SharePoint
                         {
                             Id = new Guid(root.GetAttribute("Id")),
                             Scope = (SPFeatureScope)Enum.Parse(typeof(SPFeatureScope), root.GetAttribute("Scope"), true),
-                            ActivateOnDefault = root.GetAttribute("ActivateOnDefault") != "FALSE"
+                            ActivateOnDefault = !root.GetAttribute("ActivateOnDefault").Equals("FALSE", StringComparison.OrdinalIgnoreCase)
                         });
                 }
             }
