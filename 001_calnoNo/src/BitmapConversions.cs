@@ -25,10 +25,8 @@ namespace calnoNo
             // Format16bppRgb555 keeps 5 bits per channel, so 32 levels each; for example a red
             // value of 200 comes out near 200 rounded down to a multiple of 8.
             var bitmap = new Bitmap(img.Width, img.Height, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
-            // The Graphics object is not disposed here, so its handle stays open until it is
-            // finalized.
-            var gr = Graphics.FromImage(bitmap);
-            gr.DrawImage(img, new System.Drawing.Rectangle(0, 0, img.Width, img.Height));
+            using (var gr = Graphics.FromImage(bitmap))
+                gr.DrawImage(img, new System.Drawing.Rectangle(0, 0, img.Width, img.Height));
             return bitmap;
         }
 

@@ -146,7 +146,9 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
                                                "Reporting Templates", //system library
                                                "wfpub"
             };
-            using (SPWeb web = SPContext.Current.Web) {
+            // The context's web belongs to SharePoint for the whole request, so it is not disposed here.
+            SPWeb web = SPContext.Current.Web;
+            {
                 foreach (SPList list in web.Lists) {
                     if (list is SPDocumentLibrary || list.BaseTemplate == SPListTemplateType.DocumentLibrary) {
                         // Titles must match exactly and the match is case-sensitive, so a renamed
@@ -243,7 +245,8 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
 
         private void SaveImageToLibrary(byte[] ImageData, DropDownList libraryDropDown, String fileName, String fileExtension)
         {
-            using (SPWeb web = SPContext.Current.Web) {
+            SPWeb web = SPContext.Current.Web;
+            {
                 string Files;
                 if (web.Lists[libraryDropDown.SelectedItem.Text] is SPDocumentLibrary) {
                     Files = web.Lists[libraryDropDown.SelectedItem.Text].RootFolder.Url;
@@ -270,6 +273,8 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
                     inputImage = BmpOperator.ByteArrayToImage(ImageData);
                     Bitmap OutputImage = BmpOperator.ConvertToGrayscale((Bitmap)inputImage);
                     ImageData = BmpOperator.ImageToByteArray(OutputImage, inputImage.RawFormat);
+                    OutputImage.Dispose();
+                    inputImage.Dispose();
                 }
 
                 // With overwrite true, an existing file of the same name is replaced without a
@@ -285,7 +290,8 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
 
         private void SavePdfToLibrary(byte[] ImageData, DropDownList libraryDropDown, String fileName, String fileExtension)
         {
-            using (SPWeb web = SPContext.Current.Web) {
+            SPWeb web = SPContext.Current.Web;
+            {
                 string Files;
                 if (web.Lists[libraryDropDown.SelectedItem.Text] is SPDocumentLibrary) {
                     Files = web.Lists[libraryDropDown.SelectedItem.Text].RootFolder.Url;
@@ -307,6 +313,8 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
                     inputImage = BmpOperator.ByteArrayToImage(ImageData);
                     Bitmap OutputImage = BmpOperator.ConvertToGrayscale((Bitmap)inputImage);
                     ImageData = BmpOperator.ImageToByteArray(OutputImage, inputImage.RawFormat);
+                    OutputImage.Dispose();
+                    inputImage.Dispose();
                 }
                 // The PDF is built from the TIFF bytes, after any grayscale step has run.
                 byte[] pdfData = image2PdfOperator.CreatePdf(ImageData);
