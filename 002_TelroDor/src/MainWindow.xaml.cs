@@ -132,15 +132,17 @@ namespace TelroDor
 
         /// <summary>
         /// This runs on the UI thread because the worker was created there. The Dispatcher.Invoke
-        /// calls here therefore run synchronously. The application always shuts down after the
-        /// worker finishes, whatever RunWorkerCompleted reports.
+        /// calls here therefore run synchronously. The application shuts down after the worker
+        /// finishes, once it has reported success or the error that ended the install actions.
         /// </summary>
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
            
-            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), "Installation performed successfully..");
+            // An exception thrown by an install or remove step arrives here as e.Error.
+            var result = e.Error == null ? "Installation performed successfully." : "Installation failed: " + e.Error.Message;
+            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), result);
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<bool>(UpdateProgressBarProperty), false);
-            MessageBox.Show("Installation performed successfully.");
+            MessageBox.Show(result);
             Application.Current.Shutdown();
 
            
@@ -547,6 +549,7 @@ namespace TelroDor
                                     foreach (SPSite spSite in webApplication.Sites)
                                     {
                                         spSite.Features.Add(new Guid(feature.FeatureID), true);
+                                        spSite.Dispose();
                                     }
 
                                     var sCaption1 = this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new GetItemString(GetComboboxItemCaption)) as string;
@@ -726,7 +729,7 @@ namespace TelroDor
 
                                     // Only features whose definition ID string equals the
                                     // FeatureID read from the package are removed.
-                                    foreach (SPFeature spFeature in oSite.Features)
+                                    foreach (SPFeature spFeature in oSite.Features.Cast<SPFeature>().ToList())
                                     {
                                         foreach (var feature in solutionToModify.SolutionFeatures)
                                         {
@@ -749,6 +752,9 @@ namespace TelroDor
             else
             {
                 SPSolutionCollection spfarm = SPFarm.Local.Solutions;
+                // A deployed solution is retracted first, since only a retracted one can be deleted.
+                if (spfarm[solution.Id].Deployed)
+                    spfarm[solution.Id].RetractLocal();
                 spfarm[solution.Id].Delete();
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), "Farm solution deleted...");
                 return true;

@@ -35,6 +35,8 @@ namespace Microsoft.SharePoint.Administration
 
         public void DeployLocal(bool globalInstallWPPackDlls, Collection<SPWebApplication> webApplications, bool force) { Deployed = true; }
 
+        public void RetractLocal() { Deployed = false; }
+
         public void Provision() { }
 
         public void Delete() { Owner.Remove(this); }
