@@ -513,7 +513,7 @@ namespace TelroDor
                     // does not race running worker processes.
                     if (webApplication.ApplicationPool.Status == SPObjectStatus.Online)
                     {
-                        IiisApplicationPoolManager.StopIisApplicationPool(webApplication.ApplicationPool.Name);
+                        IisApplicationPoolManager.StopIisApplicationPool(webApplication.ApplicationPool.Name);
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), "Stopping application pool...");
                     }
                 }
@@ -601,9 +601,9 @@ namespace TelroDor
                 {
                     // The pool is restarted only when the pool manager reports this status code.
                     // Any other state is left as it is.
-                    if (IiisApplicationPoolManager.CheckIisApplicationPoolStatus(webApplication.ApplicationPool.Name) == 3)
+                    if (IisApplicationPoolManager.CheckIisApplicationPoolStatus(webApplication.ApplicationPool.Name) == 3)
                     {
-                        IiisApplicationPoolManager.StartIisApplicationPool(webApplication.ApplicationPool.Name);
+                        IisApplicationPoolManager.StartIisApplicationPool(webApplication.ApplicationPool.Name);
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), "Restarting application pool...");
                     }
                 }

@@ -1,4 +1,4 @@
-// Stand-in for the System.Management (WMI) types that IiisApplicationPoolManager calls; IIS's WMI
+// Stand-in for the System.Management (WMI) types that IisApplicationPoolManager calls; IIS's WMI
 // provider is a Windows server. It parses the object path "Class.Name='value'" and keeps each
 // application pool's state in memory: 1 started, 3 stopped.
 using System;

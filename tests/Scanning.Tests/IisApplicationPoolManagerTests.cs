@@ -10,29 +10,29 @@ namespace Scanning.Tests
         [Fact]
         public void StopStartAndRecycleShowInThePoolsState()
         {
-            Assert.True(IiisApplicationPoolManager.StopIisApplicationPool("SharePoint - 80"));
-            Assert.Equal(3, IiisApplicationPoolManager.CheckIisApplicationPoolStatus("SharePoint - 80"));
+            Assert.True(IisApplicationPoolManager.StopIisApplicationPool("SharePoint - 80"));
+            Assert.Equal(3, IisApplicationPoolManager.CheckIisApplicationPoolStatus("SharePoint - 80"));
 
-            Assert.True(IiisApplicationPoolManager.StartIisApplicationPool("SharePoint - 80"));
-            Assert.True(IiisApplicationPoolManager.RecycleIisApplicationPool("SharePoint - 80"));
-            Assert.Equal(1, IiisApplicationPoolManager.CheckIisApplicationPoolStatus("SharePoint - 80"));
+            Assert.True(IisApplicationPoolManager.StartIisApplicationPool("SharePoint - 80"));
+            Assert.True(IisApplicationPoolManager.RecycleIisApplicationPool("SharePoint - 80"));
+            Assert.Equal(1, IisApplicationPoolManager.CheckIisApplicationPoolStatus("SharePoint - 80"));
         }
 
         [Fact]
         public void PoolNamesWithQuoteAndBackslashReachTheSamePool()
         {
-            IiisApplicationPoolManager.StartIisApplicationPool("O'Brien\\Pool");
-            IiisApplicationPoolManager.StopIisApplicationPool("O'Brien\\Pool");
+            IisApplicationPoolManager.StartIisApplicationPool("O'Brien\\Pool");
+            IisApplicationPoolManager.StopIisApplicationPool("O'Brien\\Pool");
 
-            Assert.Equal(3, IiisApplicationPoolManager.CheckIisApplicationPoolStatus("O'Brien\\Pool"));
-            Assert.Equal(1, IiisApplicationPoolManager.CheckIisApplicationPoolStatus("O'Brien"));
+            Assert.Equal(3, IisApplicationPoolManager.CheckIisApplicationPoolStatus("O'Brien\\Pool"));
+            Assert.Equal(1, IisApplicationPoolManager.CheckIisApplicationPoolStatus("O'Brien"));
         }
 
         [Fact]
         public void AnEmptyPoolNameEndsInManagementException()
         {
-            Assert.Throws<ManagementException>(() => IiisApplicationPoolManager.StopIisApplicationPool(""));
-            Assert.Throws<ManagementException>(() => IiisApplicationPoolManager.CheckIisApplicationPoolStatus(null));
+            Assert.Throws<ManagementException>(() => IisApplicationPoolManager.StopIisApplicationPool(""));
+            Assert.Throws<ManagementException>(() => IisApplicationPoolManager.CheckIisApplicationPoolStatus(null));
         }
     }
 }

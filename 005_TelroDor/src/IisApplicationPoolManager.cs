@@ -6,7 +6,7 @@ namespace TelroDor
 	/// <summary>
 	/// This class is used to do various IIS management tasks
 	/// </summary>
-	public class IiisApplicationPoolManager
+	public class IisApplicationPoolManager
 	{
 		/// <summary>
 		/// This static method is used to stop an IIS Application Pool
