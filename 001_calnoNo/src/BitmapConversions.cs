@@ -56,8 +56,7 @@ namespace calnoNo
             MemoryStream ms = new MemoryStream(imageData);
             // GDI+ needs the stream open for the lifetime of the image, so ms is neither closed
             // nor disposed.
-            System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
-            return img;
+            return System.Drawing.Image.FromStream(ms);
         }
 
         /// <summary>

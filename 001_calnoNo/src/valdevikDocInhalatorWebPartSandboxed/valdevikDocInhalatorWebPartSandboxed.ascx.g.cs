@@ -73,7 +73,7 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
             ScanButton.ID = "ScanButton";
             ScanButton.Text = "Select Scanner";
             ScanButton.Font.Names = CreateFontNames();
-            ScanButton.Click += new EventHandler(Unnamed1_Click);
+            ScanButton.Click += new EventHandler(ScanButton_Click);
 
             DropDownList1 = CreateDropDown("DropDownList1", false);
             ListDropdown = CreateDropDown("ListDropdown", false);

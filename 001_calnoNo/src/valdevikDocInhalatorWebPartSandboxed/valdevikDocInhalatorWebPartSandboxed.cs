@@ -51,7 +51,7 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
                 _CurrentScriptManager.EnablePartialRendering = true;
                 // The timeout is in seconds, so 1500 allows a high-DPI scan of about 25 minutes
                 // inside a partial postback.
-                _CurrentScriptManager.AsyncPostBackTimeout = (int)1500;
+                _CurrentScriptManager.AsyncPostBackTimeout = 1500;
                 // Inserting at index 0 places the ScriptManager ahead of the UpdatePanel, which
                 // needs it. If the page has no form, nothing is added.
                 if (Page.Form != null)
@@ -67,7 +67,7 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
 
         FileSystemHelpers _FileSystemFuncitons = new FileSystemHelpers();
 
-        protected void Unnamed1_Click(object sender, EventArgs e)
+        protected void ScanButton_Click(object sender, EventArgs e)
         {
             // The button caption doubles as the page state: the first click lists scanners and
             // sets it to "Scan Image", and later clicks scan. OnInit sets "Select Scanner" before
@@ -154,10 +154,6 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
                         // Titles must match exactly and the match is case-sensitive, so a renamed
                         // or localized system library is not filtered out.
                         if (!Array.Exists(avoidTheseLibraries, e => e.Equals(list.Title))) {
-            
-                            System.Web.UI.WebControls.ListItem item = new System.Web.UI.WebControls.ListItem();
-                            item.Text = list.Title;
-                            item.Value = web.GetFolder(list.Title).Url;
                             this.ListDropdown.Items.Add(list.Title);
 
                         }
@@ -173,11 +169,10 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
             try {
 
                 this.StatusLabel.Text = "Searching for scanners...";
-                ArrayList scanners = new ArrayList();
 
                 // The scan runs through a registered full-trust proxy, since this part runs in the
                 // sandbox. The result is cast to an ArrayList of scanner names.
-                scanners = (ArrayList)SPUtility.ExecuteRegisteredProxyOperation("syviLio, Version=1.0.0.0, Culture=neutral, PublicKeyToken=0444acbbd0e19b4f",
+                ArrayList scanners = (ArrayList)SPUtility.ExecuteRegisteredProxyOperation("syviLio, Version=1.0.0.0, Culture=neutral, PublicKeyToken=0444acbbd0e19b4f",
                             "jalnoDex.Proxy.EnumerateScanners",
                             new jalnoDex.Proxy.ScannerEnumArgs());
                 FillScannersDropDown(this.DropDownList1, this.ListDropdown, scanners, this.StatusLabel, this.ScanButton);
@@ -233,12 +228,12 @@ namespace calnoNo.valdevikDocInhalatorWebPartSandboxed
                             "jalnoDex.Proxy.ScanOperation",
                             new jalnoDex.Proxy.ScannerArgs(scanSettings.ImageFormat, this.DropDownList1.SelectedValue, scanSettings.ResParamX, this.DropDownColorMode.SelectedValue));
             if (!pdfConversion) {
-                SaveImageToLibrary((byte[])ByteArrayImage, this.ListDropdown, fileName, this.DropDownImageType.SelectedValue);
+                SaveImageToLibrary(ByteArrayImage, this.ListDropdown, fileName, this.DropDownImageType.SelectedValue);
             }
             else {
                 // The extension is fixed to ".pdf" because the dropdown value has already picked
                 // PDF.
-                SavePdfToLibrary((byte[])ByteArrayImage, this.ListDropdown, fileName, ".pdf");
+                SavePdfToLibrary(ByteArrayImage, this.ListDropdown, fileName, ".pdf");
             }
 
         }
