@@ -21,12 +21,12 @@ namespace jalnoDex.Proxy
         public int ScanResolution { get; set; }
         public string PreferredColorFormat { get; set; }
 
-        public ScannerArgs(string imageFormat, string scannerName, int scanResolution, string preferredScannerFormat)
+        public ScannerArgs(string imageFormat, string scannerName, int scanResolution, string preferredColorFormat)
         {
             this.ImageFormat = imageFormat;
             this.ScannerName = scannerName;
             this.ScanResolution = scanResolution;
-            this.PreferredColorFormat = preferredScannerFormat;
+            this.PreferredColorFormat = preferredColorFormat;
         }
     }
 
