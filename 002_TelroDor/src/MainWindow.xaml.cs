@@ -314,10 +314,10 @@ namespace TelroDor
             var arrWsps = System.IO.Directory.GetFiles(wspPath);
             foreach (var wsp in arrWsps)
             {
-                var fileExt = System.IO.Path.GetFileName(wsp);
+                var fileName = System.IO.Path.GetFileName(wsp);
                 // The extension test is case-insensitive, so "x.wsp" and "X.WSP" are both read.
                 // Other files in the folder are skipped.
-                if (System.IO.Path.GetExtension(fileExt).ToUpper().Equals(".WSP"))
+                if (System.IO.Path.GetExtension(fileName).ToUpper().Equals(".WSP"))
                 {
                     var fullPath = System.IO.Path.Combine(wspPath, wsp);
                     //wsp checking
@@ -402,8 +402,7 @@ namespace TelroDor
             manifestXml.XmlResolver = null;
             manifestXml.LoadXml(File.ReadAllText(wspPath + "\\" +
                                                  currentFile.Name));
-            var cleanup = wspPath + "\\" + currentFile.Name;
-            File.Delete(cleanup);
+            File.Delete(wspPath + "\\" + currentFile.Name);
             return manifestXml;
         }
 
@@ -476,8 +475,7 @@ namespace TelroDor
 
         private string GetComboboxItemCaption()
         {
-            string str = ((ComboBoxItem)this.cmbSites.SelectedItem).Content.ToString();
-            return str;
+            return ((ComboBoxItem)this.cmbSites.SelectedItem).Content.ToString();
         }
 
         /// <summary>
@@ -617,7 +615,6 @@ namespace TelroDor
         /// </summary>
         private static void EnsureSiteCollectionFeaturesActivated(SPUserSolution solution, SPSite site)
         {
-            var solColl = site.Solutions;
             var features = GetFeatureDefinitionsInSolution(solution, site);
             foreach (var feature in features)
                 if (feature.Scope == SPFeatureScope.Site && feature.ActivateOnDefault && site.Features[feature.Id] == null)
@@ -650,16 +647,16 @@ namespace TelroDor
             {
                 using (SPWeb web = site.OpenWeb())
                 {
-                    var siteDataQuery = string.Empty;
+                    var folderUrl = string.Empty;
                     if (web.Lists[listname] is SPDocumentLibrary)
                     {
-                        siteDataQuery = web.Lists[listname].RootFolder.Url;
+                        folderUrl = web.Lists[listname].RootFolder.Url;
                     }
                     else
                     {
-                        siteDataQuery = listname;
+                        folderUrl = listname;
                     }
-                    SPFileCollection oFiles = web.GetFolder(siteDataQuery).Files;
+                    SPFileCollection oFiles = web.GetFolder(folderUrl).Files;
 
                     var destFileName = SPEncode.UrlEncodeAsUrl(oFiles.Folder.ServerRelativeUrl) + "/" + fileName;
                     SPFile file = oFiles.Add(destFileName, wspData, true);
@@ -682,7 +679,7 @@ namespace TelroDor
             var solution = GetFarmSolutionToModify(solutionToModify.SolutionID);
             if (solution == null)
             {
-                var userSolution = GetSiteolutionToModify(solutionToModify.SolutionID);
+                var userSolution = GetSiteSolutionToModify(solutionToModify.SolutionID);
                 if (userSolution != null)
                 {
                     var sites = GetAllSitesOnFarm();
@@ -751,11 +748,11 @@ namespace TelroDor
             }
             else
             {
-                SPSolutionCollection spfarm = SPFarm.Local.Solutions;
+                SPSolutionCollection farmSolutions = SPFarm.Local.Solutions;
                 // A deployed solution is retracted first, since only a retracted one can be deleted.
-                if (spfarm[solution.Id].Deployed)
-                    spfarm[solution.Id].RetractLocal();
-                spfarm[solution.Id].Delete();
+                if (farmSolutions[solution.Id].Deployed)
+                    farmSolutions[solution.Id].RetractLocal();
+                farmSolutions[solution.Id].Delete();
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), "Farm solution deleted...");
                 return true;
             }
@@ -785,7 +782,7 @@ namespace TelroDor
         /// This returns the first site collection's user solution with this ID, in farm enumeration
         /// order, or null.
         /// </summary>
-        private static SPUserSolution GetSiteolutionToModify(string solutionId)
+        private static SPUserSolution GetSiteSolutionToModify(string solutionId)
         {
             IEnumerable<string> sites = GetAllSitesOnFarm();
             foreach (var site in sites)

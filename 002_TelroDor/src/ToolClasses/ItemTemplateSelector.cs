@@ -11,7 +11,6 @@ namespace TelroDor.ToolClasses
     {
         public override DataTemplate SelectTemplate(Object item, DependencyObject container)
         {
-            bool flag = true;
             DataTemplate dt = null;
             ContentPresenter cp = container as ContentPresenter;
 
@@ -28,7 +27,7 @@ namespace TelroDor.ToolClasses
                 // found.
                 if (!installed)
                     dt = cp.FindResource("cellTemplateIsNotInstalled") as DataTemplate;
-                else if (installed == flag)
+                else
                     dt = cp.FindResource("cellTemplateIsInstalled") as DataTemplate;
 
                 return dt;
