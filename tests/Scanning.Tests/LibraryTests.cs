@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Scanning.Tests
 {
-    /// <summary>The library calls the scan jobs rest on.</summary>
+    /// <summary>The library calls that scanning rests on.</summary>
     public class LibraryTests
     {
         [Fact]
