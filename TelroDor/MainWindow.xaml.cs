@@ -750,8 +750,8 @@ namespace TelroDor
             {
                 SPSolutionCollection farmSolutions = SPFarm.Local.Solutions;
                 // A deployed solution is retracted first, since only a retracted one can be deleted.
-                if (farmSolutions[solution.Id].Deployed)
-                    farmSolutions[solution.Id].RetractLocal();
+                if (solution.Deployed)
+                    solution.RetractLocal();
                 farmSolutions[solution.Id].Delete();
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(UpdateProgessStatus), "Farm solution deleted...");
                 return true;
